@@ -205,6 +205,31 @@ namespace PropertyPage.Tests
 		}
 
 		[Fact]
+		public void ObjectsButtonAndCloseButtonHideAndShowTheTree()
+		{
+			Machine machine = new Machine();
+			UltraObjectPropertiesPage page = this.Show(new UltraObjectPropertiesPage(machine));
+			TreeView tree = Get<TreeView>(page, "treeViewObjects");
+			PropertyGrid grid = Get<PropertyGrid>(page, "propertyGridObject");
+			Panel pane = Get<Panel>(page, "panelObjects");
+			Splitter splitter = Get<Splitter>(page, "splitterVert");
+			ToolStripButton objects = Get<ToolStripButton>(page, "toolBarButtonObject");
+			tree.SelectedNode = tree.Nodes[0].Nodes[0];
+
+			Click(page, "toolBarButtonObject");
+			Assert.False(pane.Visible || splitter.Visible || objects.Checked);
+			Assert.Same(machine, grid.SelectedObject);
+
+			Click(page, "toolBarButtonObject");
+			Assert.True(pane.Visible && splitter.Visible && objects.Checked);
+			Assert.Same(machine.Engine, grid.SelectedObject);
+
+			// The close button can't take the focus, so PerformClick ignores it as .NET's does.
+			typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Get<Button>(page, "buttonCloseObjects"), new object[] { EventArgs.Empty });
+			Assert.False(pane.Visible || splitter.Visible || objects.Checked);
+		}
+
+		[Fact]
 		public void RefreshRebuildsTheTree()
 		{
 			Machine machine = new Machine();

@@ -109,6 +109,7 @@ namespace Infragistics.Shared
 			this.labelObjects.Text = SR.GetString("CustomPropertiesPageLabelObjects");
 			this.toolBarButtonDirty.Text = SR.GetString("CustomPropertiesPageToolBarModifiedOnly");
 			this.toolBarButtonDirty.CheckOnClick = false;
+			this.toolBarButtonObject.CheckOnClick = false;
 			
 			// BR18744
 			// Still too hard to see on high resolution monitors, so we need to make the
@@ -825,7 +826,7 @@ namespace Infragistics.Shared
 		{
 			if  (e.ClickedItem == this.toolBarButtonObject)
 			{
-				bool buttonIsPressed = this.toolBarButtonObject.Checked;
+				bool buttonIsPressed = this.toolBarButtonObject.Checked = ! this.toolBarButtonObject.Checked;
 				//  Make sure the splitter and treeView are showing.
 				this.panelObjects.Visible = buttonIsPressed;
 				this.splitterVert.Visible = buttonIsPressed;
