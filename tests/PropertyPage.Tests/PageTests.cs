@@ -124,6 +124,12 @@ namespace PropertyPage.Tests
 			return nodes.Cast<TreeNode>().Select(node => node.Text).ToArray();
 		}
 
+		// The labels of the properties that the grid shows.
+		private static string[] GridLabels(PropertyGrid grid)
+		{
+			return grid.SelectedGridItem.Parent.GridItems.Cast<GridItem>().Select(item => item.Label).ToArray();
+		}
+
 		// Clicks a toolbar button as a mouse does: the ToolStrip raises ItemClicked, then
 		// a CheckOnClick button toggles.
 		private static void Click(UltraObjectPropertiesPage page, string button)
@@ -253,19 +259,21 @@ namespace PropertyPage.Tests
 			UltraObjectPropertiesPage page = this.Show(new UltraObjectPropertiesPage(machine));
 			TreeView tree = Get<TreeView>(page, "treeViewObjects");
 			PropertyGrid grid = Get<PropertyGrid>(page, "propertyGridObject");
-			tree.SelectedNode = tree.Nodes[0].Nodes[0];
 
 			Click(page, "toolBarButtonDirty");
 			Assert.True(Get<ToolStripButton>(page, "toolBarButtonDirty").Checked);
 			Assert.Equal(new[] { "Engine" }, Texts(tree.Nodes[0].Nodes));
 			Assert.Equal(new[] { "Gear", "Self" }, Texts(tree.Nodes[0].Nodes[0].Nodes));
-			Assert.Equal("Machine.Engine", tree.SelectedNode.FullPath);
-			Assert.Equal(new[] { "Gear", "Power", "Self" }, TypeDescriptor.GetProperties(grid.SelectedObject).Cast<PropertyDescriptor>().Select(p => p.Name).OrderBy(n => n).ToArray());
+			Assert.DoesNotContain("Speed", GridLabels(grid));
 
 			Click(page, "toolBarButtonDirty");
 			Assert.Equal(new[] { "Engine", "Parts" }, Texts(tree.Nodes[0].Nodes));
+			Assert.Contains("Speed", GridLabels(grid));
+
+			tree.SelectedNode = tree.Nodes[0].Nodes[0];
+			Click(page, "toolBarButtonDirty");
 			Assert.Equal("Machine.Engine", tree.SelectedNode.FullPath);
-			Assert.Same(machine.Engine, grid.SelectedObject);
+			Assert.Equal(new[] { "Gear", "Power", "Self" }, GridLabels(grid));
 		}
 
 		[Fact]

@@ -13,6 +13,15 @@ namespace Infragistics.Shared
 	[ToolboxItem(false)]
 	public class UltraPropPagePropertyGrid : PropertyGrid
 	{
+		// Mono's PropertyGrid puts GetPropertyOwner's answer in place of a selected type
+		// descriptor, and then ignores that object when it is selected again: the grid
+		// would keep showing the descriptor's properties. So always hand the object on.
+		public new object SelectedObject
+		{
+			get { return base.SelectedObject; }
+			set { this.SelectedObjects = value != null ? new object[] { value } : new object[0]; }
+		}
+
 		// Ties the grid to the component's site, if it has one, so that type editors and
 		// change notifications reach the component's designer.
 		public void Initialize( IComponent component )
