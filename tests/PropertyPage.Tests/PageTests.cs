@@ -286,18 +286,7 @@ namespace PropertyPage.Tests
 			ContextMenuStrip menu = Get<ContextMenuStrip>(page, "PropertyGridContextMenu");
 			ToolStripMenuItem reset = Get<ToolStripMenuItem>(page, "menuItemReset");
 
-			grid.SelectedGridItem.Parent.GridItems["Location"].Select();
-			menu.Show(grid, Point.Empty);
-			Assert.False(reset.Enabled);
-
-			grid.SelectedGridItem.Parent.GridItems["Speed"].Select();
-			menu.Show(grid, Point.Empty);
-			Assert.True(reset.Enabled);
-			reset.PerformClick();
-			Assert.Equal(5, machine.Speed);
-			Assert.True(page.IsDirty);
-
-			// A reset that throws: read the message box and close it from its own modal loop.
+			// Read an error's message box and close it from its own modal loop.
 			string caption = null, message = null;
 			Timer timer = new Timer();
 			timer.Interval = 50;
@@ -311,6 +300,27 @@ namespace PropertyPage.Tests
 				}
 			};
 			timer.Start();
+
+			grid.SelectedGridItem.Parent.GridItems["Location"].Select();
+			menu.Show(grid, Point.Empty);
+			Assert.False(reset.Enabled);
+
+			grid.SelectedGridItem.Parent.GridItems["Speed"].Select();
+			menu.Show(grid, Point.Empty);
+			Assert.True(reset.Enabled);
+			reset.PerformClick();
+			Assert.Equal(5, machine.Speed);
+			Assert.True(page.IsDirty);
+
+			// Sorted by category, a property's parent item is its category.
+			machine.Speed = 9;
+			grid.PropertySort = PropertySort.Categorized;
+			grid.SelectedGridItem.Parent.Parent.GridItems["Misc"].GridItems["Speed"].Select();
+			menu.Show(grid, Point.Empty);
+			reset.PerformClick();
+			Assert.Equal(5, machine.Speed);
+
+			// A reset that throws.
 			grid.SelectedGridItem.Parent.GridItems["Fuel"].Select();
 			menu.Show(grid, Point.Empty);
 			reset.PerformClick();

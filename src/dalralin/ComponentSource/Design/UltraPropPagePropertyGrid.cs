@@ -38,9 +38,10 @@ namespace Infragistics.Shared
 			if ( item == null || item.PropertyDescriptor == null )
 				return;
 
-			// The property's owner is its parent item's value, else the selected object,
-			// as the page reads it when it decides whether the item can be reset.
-			object owner = item.Parent != null ? item.Parent.Value : this.SelectedObject;
+			// The property's owner is its parent item's value, else the selected object, as
+			// the page reads it when it decides whether the item can be reset. A category, the
+			// parent when the grid is sorted by category, holds no value.
+			object owner = item.Parent != null && item.Parent.GridItemType != GridItemType.Category ? item.Parent.Value : this.SelectedObject;
 			object oldValue = item.Value;
 
 			item.PropertyDescriptor.ResetValue( owner );
