@@ -196,10 +196,8 @@ namespace PropertyPage.Tests
 			UltraObjectPropertiesPage page = this.Show(new UltraObjectPropertiesPage(machine));
 			PropertyGrid grid = Get<PropertyGrid>(page, "propertyGridObject");
 
-			GridItem speed = grid.SelectedGridItem.Parent.GridItems["Speed"];
-			speed.Select();
-			Application.DoEvents();
 			// Type into the grid's editor and press Enter.
+			grid.SelectedGridItem.Parent.GridItems["Speed"].Select();
 			TextBox editor = Find<TextBox>(grid);
 			editor.Text = "9";
 			typeof(Control).GetMethod("ProcessDialogKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { Keys.Enter });
